@@ -4,10 +4,9 @@ namespace MyNameSpace
 {
     class MyFirstGeneratedClass
     {
-        public static void main(string[] args)
+        public static void Main(string[] args)
         {
-            // The time is literal text, so every run prints the same moment.
-            Console.WriteLine("Hello, the time is now: 1/16/2010 12:02:31 PM");   
+            Console.WriteLine("Hello, the time is now: " + DateTime.Now);   
             Console.Write(GetDataForTable("Rain"));
             Console.Write(GetDataForTable("Temperatur"));   
         }

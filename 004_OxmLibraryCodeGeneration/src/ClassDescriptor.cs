@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using OxmLibrary.Generation;
 
 namespace OxmLibrary.CodeGeneration
 {

@@ -114,4 +114,33 @@ namespace OxmLibrary.CodeGeneration
 
         #endregion
     }
+
+    [Serializable]
+    public class GenerationAdditionalParameters
+    {
+        [Browsable(false)]
+        public string Key { get; set; }
+        public string Value { get; set; }
+        [Browsable(false)]
+        public string DisplayName { get; set; }
+        /// <summary>
+        /// Left out by XmlSerializer, so after loading from XML this is null.
+        /// </summary>
+        [Browsable(false)]
+        [XmlIgnore]
+        public Type PropertyType { get; private set; }
+        public GenerationAdditionalParameters() { }
+        public GenerationAdditionalParameters(string key, object value, string displayName)
+        {
+            this.Key = key;
+            // The value is stored as text and its runtime type is kept. A null value throws here.
+            this.Value = value.ToString();
+            this.DisplayName = displayName;
+            this.PropertyType = value.GetType();
+        }
+        public T1 GetValue<T1>()
+        {
+            return (T1)TypeHandling.Parse(typeof(T1), this.Value);
+        }
+    }
 }

@@ -59,7 +59,7 @@ namespace OxmLibrary.CodeGeneration
 
         private OxmGenerator3()
         {
-
+            alreadyIncluded = new List<string>();
         }
 
         private OxmGenerator3(CodeTemplateBase generator)
@@ -234,7 +234,11 @@ namespace OxmLibrary.CodeGeneration
                     // Any type other than string, int or bool, compared case-insensitively, is
                     // treated as a generated class.
                     if (AsType.ToLower() != "string" && AsType.ToLower() != "int" && AsType.ToLower() != "bool")
+                    {
                         result.Complex = true;
+                        // The indexer names the class of a complex collection through OverRideName.
+                        result.OverRideName = AsType;
+                    }
                     else
                         result.Complex = false;
 
@@ -257,6 +261,7 @@ namespace OxmLibrary.CodeGeneration
                 XmlInferingHelpers helper = new XmlInferingHelpers(this);
                 var root = XElement.Parse(xml);
                 var classes = helper.TurnElementIntoClass(root, 1);
+                AddClasses(classes);
 
                 return "Successful parsing...";
             }
@@ -286,10 +291,6 @@ namespace OxmLibrary.CodeGeneration
         bool AddXDocument(string schemaPath, string xsdPath, XDocument xdocument)
         {
 
-            // The parameterless constructor and ReadXml never set this list, so a generator loaded
-            // from a saved model reaches here with null.
-            if (alreadyIncluded == null)
-                alreadyIncluded = new List<string>();
             // A schema is skipped if its path or its target namespace is already recorded, so a
             // second file declaring an already-processed namespace adds nothing.
             if (alreadyIncluded.Contains(xsdPath) ||
@@ -351,8 +352,7 @@ namespace OxmLibrary.CodeGeneration
 
                     XSDHelpers.RecursiveParse(this, RootElement, this.classes, this.enumerations, 1, allSchemas);
                 }
-                var el = RootElement.NextNode as XElement;
-                RootElement = el;
+                RootElement = RootElement.ElementsAfterSelf().FirstOrDefault();
             }
             return true;
         }
@@ -579,16 +579,18 @@ namespace OxmLibrary.CodeGeneration
             Config = (GenerationConfiguration)serializer.Deserialize(r);
             // After the configuration is deserialized, the reader sits on the Classes start tag;
             // this Read moves it onto the first class, and the loop stops at the Classes end tag.
+            // An empty <Classes /> has no end tag: the Read already moves past it.
+            bool hasClasses = !r.IsEmptyElement;
             r.Read();
             serializer = new XmlSerializer(typeof(ClassDescriptor));
             classes = new Dictionary<string, ClassDescriptor>();
-            while (r.NodeType != XmlNodeType.EndElement)
+            while (hasClasses && r.NodeType != XmlNodeType.EndElement)
             {
                 var t = serializer.Deserialize(r) as ClassDescriptor;
 
                 classes.Add(t.ClassName, t);
             }
-            r.Read();
+            if (hasClasses) r.Read();
             // Enumerations is optional, so a file without it still loads and keeps whatever
             // enumerations the instance already had.
             if (r.Name == "Enumerations")
@@ -708,7 +710,7 @@ namespace OxmLibrary.CodeGeneration
             collection.Add(xdocument);
 
             var RootElement = schemaDoc.Elements().First();
-            var includes = RootElement.Descendants().Where(a => a.Name.LocalName == "include").ToList();
+            var includes = schemaDoc.Descendants().Where(a => a.Name.LocalName == "include").ToList();
 
             foreach (var item in includes)
             {

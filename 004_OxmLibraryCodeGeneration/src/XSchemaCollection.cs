@@ -199,12 +199,11 @@ namespace OxmLibrary.CodeGeneration
             }
             else
             {
-                // Unlike the indexed path, this matches the element tag's local name against the
-                // root of each document, not a "name" attribute, so indexed and non-indexed
-                // lookups can return different results for the same name.
+                // Like the indexed path, this matches the "name" attribute of the top-level items
+                // of each document.
                 var result = (from docw in this.schemaCollection
-                              from elem in docw.Elements()
-                              where elem.Name.LocalName == name
+                              from elem in docw.Root.Elements()
+                              where (string)elem.Attribute("name") == name
                               select elem).FirstOrDefault();
 
              

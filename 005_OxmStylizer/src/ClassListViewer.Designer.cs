@@ -37,6 +37,7 @@ namespace OxmStylizer
             this.classesView.TabIndex = 1;
             this.classesView.UseCompatibleStateImageBehavior = false;
             this.classesView.View = System.Windows.Forms.View.Details;
+            this.classesView.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.classesView_ColumnClick);
             this.classesView.MouseClick += new System.Windows.Forms.MouseEventHandler(this.classesView_MouseClick);
             this.classesView.DragDrop += new System.Windows.Forms.DragEventHandler(this.classesView_DragDrop);
             this.classesView.ItemSelectionChanged += new System.Windows.Forms.ListViewItemSelectionChangedEventHandler(this.classesView_ItemSelectionChanged);

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using OxmLibrary;
+using OxmLibrary.CodeGeneration;
 
 namespace OxmStylizer
 {

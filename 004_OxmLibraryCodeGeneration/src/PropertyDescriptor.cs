@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using System.CodeDom;
 using System.Xml.Serialization;
 
-namespace OxmLibrary
+namespace OxmLibrary.CodeGeneration
 {
     [Serializable]
     public class PropertyDescriptor : IEquatable<PropertyDescriptor>
@@ -78,10 +78,9 @@ namespace OxmLibrary
             Dictionary<string, ClassDescriptor> Classes
         )
         {
-            // The cache key is the element's namespace plus its name, or its ref when it has no
-            // name, so two definitions that share a name in one namespace resolve to the first one
-            // parsed.
-            string cacheRefKey = elem.Name.NamespaceName + (elem.Attribute("name") ?? elem.Attribute("ref")).Value;
+            // The cache key is the owning class, the element's namespace and its name, or its ref
+            // when it has no name, so local elements of one name in different classes stay apart.
+            string cacheRefKey = cd.ClassName + ":" + elem.Name.NamespaceName + (elem.Attribute("name") ?? elem.Attribute("ref")).Value;
 
             if (schema.PropertiesParsedCache.ContainsKey(cacheRefKey))
             {
@@ -176,10 +175,9 @@ namespace OxmLibrary
                 if (refElemDef != null && ReferenceEquals(refElemDef, elem) == false)
                 {
                     XAttribute refName = elem.Attribute("name");
-                    // The referenced definition is parsed recursively through the cache, so the
-                    // returned descriptor can be the cached instance, and the overrides below also
-                    // change the cached copy.
-                    PropertyDescriptor propDef = ElementParser(cd, refElemDef, schema, Classes);
+                    // The referenced definition is parsed recursively through the cache; the
+                    // overrides below go to a copy, so the cached descriptor stays as it is.
+                    PropertyDescriptor propDef = (PropertyDescriptor)ElementParser(cd, refElemDef, schema, Classes).MemberwiseClone();
                     if (ret.DefaultValue != null)
                     {
                         propDef.DefaultValue = ret.DefaultValue;
@@ -325,8 +323,9 @@ namespace OxmLibrary
 
                 comments = attTypeDef.Elements().FirstOrDefault(a => a.Name.LocalName == "annotation");
                 ret.Comments = comments != null ? comments.Elements().FirstOrDefault().Value : string.Empty;
-                // A referenced attribute takes the reference text as its name, prefix included.
-                ret.PName = reference.Value;
+                // A referenced attribute takes the reference text as its name, prefix included; a
+                // named attribute keeps its own name.
+                ret.PName = (subElem.Attribute("name") ?? reference).Value;
 
                 hasEnum = simpleRef != null ? simpleRef.Descendants().Any(a => a.Name.LocalName == "enumeration") : false;
 
