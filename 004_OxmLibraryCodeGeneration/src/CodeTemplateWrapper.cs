@@ -39,7 +39,7 @@ namespace OxmLibrary.CodeGeneration
             var fileName = generator.GetFileName(name);
             for (int i = 0; i < files; i++)
             {
-                var text = FileText(name, classes.Skip(i * perFile).Take(perFile), i == 0, i == files - 1);
+                var text = FileText(fileName, classes.Skip(i * perFile).Take(perFile), i == 0, i == files - 1);
                 File.WriteAllText(string.Format(path, fileName + (i == 0 ? string.Empty : (i + 1).ToString()), template.Language), text);
             }
         }
@@ -51,11 +51,11 @@ namespace OxmLibrary.CodeGeneration
         {
             using (var writer = new StreamWriter(stream, new UTF8Encoding(false), 1024, true))
             {
-                writer.Write(FileText(name, generator.ClassDetails, true, true));
+                writer.Write(FileText(generator.GetFileName(name), generator.ClassDetails, true, true));
             }
         }
 
-        string FileText(string name, IEnumerable<ClassDescriptor> classes, bool first, bool last)
+        string FileText(string fileName, IEnumerable<ClassDescriptor> classes, bool first, bool last)
         {
             var sb = new StringWriter();
             var plugin = generator.PlugIn;
@@ -68,7 +68,7 @@ namespace OxmLibrary.CodeGeneration
             {
                 if (plugin != null)
                     plugin.WritePlugin(sb);
-                template.WriteFactoryLayer(sb, generator.Configuration.AddSerializableAttribute, generator.GetFileName(name), generator.ClassDetails);
+                template.WriteFactoryLayer(sb, generator.Configuration.AddSerializableAttribute, fileName, generator.ClassDetails);
             }
             foreach (var cd in classes)
             {
