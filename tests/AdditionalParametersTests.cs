@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Xml;
+using System.Xml.Serialization;
 using OxmLibrary.CodeGeneration;
 using Xunit;
 
@@ -52,12 +52,11 @@ namespace OxmLibrary.Tests
         [Fact]
         public void XmlRoundTripKeepsEveryParameter()
         {
+            var serializer = new XmlSerializer(typeof(GenerationAdditionalParametersCollection));
             var text = new StringWriter();
-            using (var writer = XmlWriter.Create(text))
-                Sample().WriteXml(writer);
+            serializer.Serialize(text, Sample());
 
-            var loaded = new GenerationAdditionalParametersCollection();
-            loaded.ReadXml(XmlReader.Create(new StringReader(text.ToString())));
+            var loaded = (GenerationAdditionalParametersCollection)serializer.Deserialize(new StringReader(text.ToString()));
 
             AssertValues(loaded);
             Assert.Equal("Ratio", loaded.Parameters["ratio"].DisplayName);

@@ -93,8 +93,10 @@ namespace OxmLibrary.CodeGeneration
         public void ReadXml(XmlReader reader)
         {
             XmlSerializer xs = new XmlSerializer(typeof(List<GenerationAdditionalParameters>));
+            reader.ReadStartElement();
             List<GenerationAdditionalParameters> list = (List<GenerationAdditionalParameters>)
                xs.Deserialize(reader);
+            reader.ReadEndElement();
 
             // Keys already present throw ArgumentException, so reading into a collection that is
             // not empty, or XML holding the same key twice, fails partway through the loop.
