@@ -63,7 +63,11 @@ namespace OxmExample
         {
             var viewer = new ClassListViewer { Dock = DockStyle.Fill };
             viewer.GetClass += generator.GetClass;
-            viewer.SelectedClassChanged += (sender, e) => generator.DumpStatus(Console.Out, e.SelectedClass.ClassName);
+            viewer.SelectedClassChanged += (sender, e) =>
+            {
+                if (e.SelectedClass != null)
+                    generator.DumpStatus(Console.Out, e.SelectedClass.ClassName);
+            };
             viewer.DataBind(generator.ClassDetails);
             var form = new Form { Text = "OxmExample - classes", Width = 400, Height = 600 };
             form.Controls.Add(viewer);

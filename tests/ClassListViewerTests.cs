@@ -53,6 +53,11 @@ namespace OxmLibrary.Tests
                 Assert.Equal(new[] { "Gamma" }, viewer.SelectedClassesNames);
                 Assert.Same(classes[2], viewer.SelectedClass);
                 Assert.Same(classes[2], reported.Last());
+
+                list.SelectedItems[0].Selected = false;
+
+                Assert.Null(viewer.SelectedClass);
+                Assert.Null(reported.Last());
             }
         }
     }

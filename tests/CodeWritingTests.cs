@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using OxmLibrary.CodeGeneration;
 using Xunit;
 
@@ -96,6 +98,46 @@ namespace OxmLibrary.Tests
             Assert.Contains("private Partoxm[] _parts;", text);
             Assert.DoesNotContain("_number", text);
             TestSupport.AssertCompiles(text);
+        }
+
+        [Fact]
+        public void FactoryConfigurationWithDataBindingWritesCompilingCSharp()
+        {
+            var configuration = new GenerationConfiguration { EnableDataBinding = true };
+            var factory = CodeTemplateFactory.Generate();
+            factory.SetConfiguration(configuration);
+            var generator = OxmGenerator3.Fresh(factory.Create(typeof(CsharpCodeTemplates).FullName));
+            generator.AddClass("Order");
+            generator.AddProperty(new StringWriter(), "Order", "number", "int");
+            generator.GetClass("Order").InheritsFrom = "Nothing";
+
+            Assert.Same(configuration, generator.Config);
+            TestSupport.AssertCompiles(TestSupport.WriteToText(generator));
+        }
+
+        [Fact]
+        public void VisualBasicCustomCollectionsAttributesDefaultsAndEnumerations()
+        {
+            var path = Path.Combine(TestSupport.NewFolder(), "shelf.xsd");
+            var enumerated = string.Concat(new[] { "a", "b", "c", "d" }.Select(name => "<xs:attribute name=\"" + name +
+                "\"><xs:simpleType><xs:restriction base=\"xs:string\"><xs:enumeration value=\"x\"/></xs:restriction></xs:simpleType></xs:attribute>"));
+            File.WriteAllText(path, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:complexType name=\"Shelf\"><xs:sequence>" +
+                "<xs:element name=\"label\" type=\"xs:string\" default=\"say &quot;hi&quot;\"/><xs:element name=\"book\" type=\"xs:string\" maxOccurs=\"unbounded\"/>" +
+                "</xs:sequence>" + enumerated + "</xs:complexType></xs:schema>");
+            var generator = OxmGenerator3.FromXsd(path, TestSupport.Template("VB"));
+            generator.Config.UseCustomCollections = true;
+            generator.Config.SetDefaultValuesInConstructor = true;
+
+            var written = TestSupport.WriteToText(generator).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            var lines = written.Select(line => line.Trim()).ToList();
+
+            Assert.Contains("Private _book As List(Of String)", lines);
+            var opened = lines.IndexOf("If _book Is Nothing Then");
+            Assert.Equal(new[] { "_book = New List(Of String)()", "End If" }, lines.Skip(opened + 1).Take(2));
+            Assert.Equal(written[opened].Replace("If _book Is Nothing Then", "End If"), written[opened + 2]);
+            Assert.Contains("<OxmXmlAttribute(\"a\")> _", lines);
+            Assert.Contains("label = \"say \"\"hi\"\"\"", lines);
+            Assert.Equal(4, lines.Count(line => line == "End Enum"));
         }
 
         [Fact]

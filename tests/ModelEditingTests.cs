@@ -105,6 +105,20 @@ namespace OxmLibrary.Tests
         }
 
         [Fact]
+        public void MergeKeepsTheLargerCountOfASharedProperty()
+        {
+            var generator = OxmGenerator3.Fresh(TestSupport.Template("CS"));
+            generator.AddClass("Home");
+            generator.AddClass("Work");
+            generator.GetClass("Home").AddProperty("parts", "Partoxm");
+            generator.GetClass("Work").AddProperty("parts", "Partoxm").PMaxCount = 10;
+
+            generator.MergeIntoClass("Home", new List<string> { "Work" });
+
+            Assert.Equal(10, generator.GetClass("Home")["Part"].PMaxCount);
+        }
+
+        [Fact]
         public void CheckSimilarMergesLookAlikeClasses()
         {
             var generator = OxmGenerator3.Fresh(TestSupport.Template("CS"));

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using OxmLibrary.CodeGeneration;
 using Xunit;
 
@@ -83,6 +84,38 @@ namespace OxmLibrary.Tests
             Assert.Equal("int", generator.GetClass("Deep")["b"].PType);
             Assert.Equal("Deepoxm", generator.GetClass("Top")["deep"].PType);
             Assert.True(generator.TryGetClass("Middle", out _));
+        }
+
+        [Fact]
+        public void IndexedSchemaWithSharedNamesKeepsReferencedTypesAndCounts()
+        {
+            var path = Path.Combine(TestSupport.NewFolder(), "shop.xsd");
+            File.WriteAllText(path, Schema(
+                "<xs:element name=\"Code\" type=\"Code\"/><xs:element name=\"note\" type=\"xs:string\"/>" +
+                "<xs:complexType name=\"Shop\"><xs:sequence><xs:element ref=\"Code\"/><xs:element ref=\"note\" maxOccurs=\"5\"/></xs:sequence></xs:complexType>" +
+                "<xs:simpleType name=\"Code\"><xs:restriction base=\"xs:string\"><xs:pattern value=\"[A-Z]+\"/></xs:restriction></xs:simpleType>"));
+            var generator = OxmGenerator3.Fresh(TestSupport.Template("CS"));
+            generator.Config.PerformIndexation = true;
+
+            generator.AddXsd(path);
+
+            var shop = generator.GetClass("Shop");
+            Assert.Equal("string:[A-Z]+", shop["Code"].PType);
+            Assert.False(shop["Code"].Complex);
+            Assert.Equal(5, shop["note"].PMaxCount);
+        }
+
+        [Fact]
+        public void DocumentAddedUnderANewPrefixAfterIndexingIsFound()
+        {
+            var schemas = new XSchemaCollection();
+            schemas.Add(XDocument.Parse(Schema("<xs:complexType name=\"A\"/>")));
+            schemas.PerformIndexation();
+
+            schemas.AddWithNamespace("p", XDocument.Parse(Schema("<xs:complexType name=\"B\"/>")));
+
+            Assert.Equal(new[] { "A", "B" }, schemas.Elements().Select(element => (string)element.Attribute("name")));
+            Assert.Equal("B", (string)schemas.Element("p:B").Attribute("name"));
         }
 
         [Fact]

@@ -338,10 +338,11 @@ namespace OxmLibrary.CodeGeneration
             this.Clear();
             // Re-keys by PName; two descriptors with the same PName make Add throw.
             ordered.ForEach(a => Add(a.PName, a));
-            // For shared properties, the larger maximum occurrence count wins.
-            foreach (var prop in check.Where(a => ContainsKey(a.Key)))
+            // For shared properties, the larger maximum occurrence count wins; they are matched by
+            // PName, the key they now have here.
+            foreach (var prop in check.Where(a => ContainsKey(a.Value.PName)))
             {
-                var original = this[prop.Key];
+                var original = this[prop.Value.PName];
                 original.PMaxCount = Math.Max(original.PMaxCount, prop.Value.PMaxCount);
             }
 

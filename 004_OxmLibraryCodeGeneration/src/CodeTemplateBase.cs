@@ -15,6 +15,11 @@ namespace OxmLibrary.CodeGeneration
     {
         protected internal Dictionary<string, string> typeConversion;
         protected internal CodeDomProvider provider;
+        /// <summary>
+        /// The configuration that CodeTemplateFactory resolved; generators made with this template
+        /// start from it.
+        /// </summary>
+        protected internal GenerationConfiguration configuration;
 
         public Dictionary<string, string> TypeConversion
         {

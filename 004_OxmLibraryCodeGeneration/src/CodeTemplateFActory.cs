@@ -49,8 +49,8 @@ namespace OxmLibrary.CodeGeneration
 
         public CodeTemplateBase Create(string typename)
         {
-            // Falls back to the default configuration when none was set.
-            config = config ?? GenerationConfiguration.DefaultConfiguration;
+            // Falls back to a default configuration of the template's own when none was set.
+            var configuration = config ?? GenerationConfiguration.DefaultConfiguration;
             Type type = AllTYpes.FirstOrDefault(a => a.FullName == typename);
             // An unknown full type name gives null instead of throwing.
             if (type == null) return null;
@@ -58,6 +58,7 @@ namespace OxmLibrary.CodeGeneration
             // Requires a public parameterless constructor on the template type.
             CodeTemplateBase item = (CodeTemplateBase)Activator.CreateInstance(type);
 
+            item.configuration = configuration;
             item.GenerateProvider();
 
             return item;

@@ -41,9 +41,9 @@ namespace OxmLibrary.CodeGeneration
         {
             string td = pd.DefaultValue;
             // Only types whose name starts with "string" get their default wrapped in double
-            // quotes. Every other default is written verbatim and must already be a valid C#
-            // literal.
-            if (pd.PType.StartsWith("string")) td = '"' + td + '"';
+            // quotes, with backslashes and quotes escaped. Every other default is written verbatim
+            // and must already be a valid C# literal.
+            if (pd.PType.StartsWith("string")) td = '"' + td.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"';
 
             sb.Write("{0} = {1};\r\n", pd.PName, td);
         }
@@ -63,11 +63,12 @@ namespace OxmLibrary.CodeGeneration
         public override void InnerWriteClassTemplateHeader(System.IO.TextWriter sb, ClassDescriptor cd, string InheritsFrom, bool enableDataBinding)
         {
             // The format arguments are out of order: {0} is the class name, {2} is the colon and
-            // {1} is the base. The colon appears only when InheritsFrom is non-empty.
+            // {1} is the base. The colon appears only when InheritsFrom is non-empty; without a
+            // base the interface list starts with it.
             sb.Write("public partial class {0} {2} {1}", cd.OxmName, InheritsFrom, InheritsFrom != string.Empty ? ":" : string.Empty);
             if (enableDataBinding)
             {
-                sb.Write(", INotifyPropertyChanged");
+                sb.Write(InheritsFrom != string.Empty ? ", INotifyPropertyChanged" : ": INotifyPropertyChanged");
             }
             sb.WriteLine();
             sb.WriteLine("{\r\n");

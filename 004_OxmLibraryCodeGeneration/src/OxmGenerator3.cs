@@ -67,7 +67,8 @@ namespace OxmLibrary.CodeGeneration
             alreadyIncluded = new List<string>();
             classes = new Dictionary<string, ClassDescriptor>();
             enumerations = new Dictionary<string, EnumerationDescriptor>();
-            this.Config = GenerationConfiguration.DefaultConfiguration;
+            // The configuration that CodeTemplateFactory handed to the template, else a default.
+            this.Config = generator.configuration ?? GenerationConfiguration.DefaultConfiguration;
             Config.currentCodeGenerator = generator;
         }
 
@@ -136,7 +137,10 @@ namespace OxmLibrary.CodeGeneration
         {
             XmlSerializer serializer = new XmlSerializer(typeof(OxmGenerator3));
             XmlReader reader = XmlReader.Create(path);
-            var returnValue = serializer.Deserialize(reader) as OxmGenerator3;
+            OxmGenerator3 returnValue;
+            // The file is closed whether or not it deserializes.
+            try { returnValue = serializer.Deserialize(reader) as OxmGenerator3; }
+            finally { reader.Close(); }
             // Deserialized classes and properties have no link back to a generator until it is set
             // here.
             returnValue.ClassDetails.ForEach(cla =>
@@ -147,7 +151,6 @@ namespace OxmLibrary.CodeGeneration
             );
             // The code template comes from the caller, not from the saved file.
             returnValue.Config.currentCodeGenerator = templateBase;
-            reader.Close();
 
             return returnValue;
 
@@ -310,7 +313,7 @@ namespace OxmLibrary.CodeGeneration
 
             imports.ForEach(item =>
             {
-                string name = item.Attribute("namespace").Value;
+                string name = (string)item.Attribute("namespace");
                 // The prefix is the name of the first root attribute whose value equals the
                 // import's namespace, normally its xmlns declaration; with none, the imported
                 // schema is added with an empty prefix.
@@ -354,6 +357,8 @@ namespace OxmLibrary.CodeGeneration
                 }
                 RootElement = RootElement.ElementsAfterSelf().FirstOrDefault();
             }
+            // The top-level schema is recorded too, so adding it again is refused like an include.
+            if (!string.IsNullOrEmpty(xsdPath)) alreadyIncluded.Add(xsdPath);
             return true;
         }
 
@@ -754,9 +759,10 @@ namespace OxmLibrary.CodeGeneration
                 node = node.NextNode;
             } while (node != null);
 
-            // Recorded by target namespace when there is one, otherwise by the location string,
-            // matching the check in AddXDocument.
-            alreadyIncluded.Add(string.IsNullOrEmpty(targNS) ? xsd : targNS);
+            // Recorded by the location string, which the check above uses, and by target namespace
+            // when there is one, which AddXDocument checks as well.
+            alreadyIncluded.Add(xsd);
+            if (!string.IsNullOrEmpty(targNS)) alreadyIncluded.Add(targNS);
 
 
             return collection;

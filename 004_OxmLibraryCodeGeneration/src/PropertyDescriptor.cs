@@ -186,11 +186,10 @@ namespace OxmLibrary.CodeGeneration
                     {
                         propDef.PName = refName.Value;
                     }
-                    if (maxOccurs != null && maxOccurs.Value.Equals("unbounded", StringComparison.OrdinalIgnoreCase))
+                    if (maxOccurs != null)
                     {
-                        // Only an unbounded count on the referring element carries over; a numeric
-                        // maxOccurs there is ignored.
-                        propDef.PMaxCount = 10;
+                        // A count on the referring element carries over, unbounded or numeric.
+                        propDef.PMaxCount = ret.PMaxCount;
                     }
                     return propDef;
                 }
@@ -214,9 +213,9 @@ namespace OxmLibrary.CodeGeneration
 
             XElement simpleRef = schema.AcquireSimpleType(finalTypeAtt.Value, elem);
 
-            // A type with no prefix, or with a prefix that does not end in "xs:", counts as
-            // external, meaning a generated class rather than a built-in type.
-            bool isExternal = (!System.Text.RegularExpressions.Regex.IsMatch(finalTypeAtt.Value, @"(xs)?:"));
+            // A type with no prefix, or with a prefix other than xs or xsd, counts as external,
+            // meaning a generated class rather than a built-in type.
+            bool isExternal = (!System.Text.RegularExpressions.Regex.IsMatch(finalTypeAtt.Value, @"(xs)d?:"));
 
             ret.Complex = ((isComplex || isExternal) && simpleRef == null);
 

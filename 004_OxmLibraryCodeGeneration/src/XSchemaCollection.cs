@@ -76,14 +76,14 @@ namespace OxmLibrary.CodeGeneration
             if (schema_collection == null)
             {
                 schema_collection = new XSchemaCollection();
-                // The new collection only copies the flag: it gets no indexes, so if this
-                // collection is already indexed, lookups in the new one hit null dictionaries
-                // until PerformIndexation is called on it.
                 schema_collection.Indexed = this.Indexed;
                 schemasUnderDifferentNameSpace.Add(prefix, schema_collection);
             }
 
             schema_collection.Add(xel);
+            // When this collection is already indexed, the prefixed one is indexed again so that
+            // its lookups see the new document.
+            if (this.Indexed) schema_collection.PerformIndexation();
         }
 
         public void AddWithNamespace(String prefix, XSchemaCollection schema)
@@ -399,8 +399,10 @@ namespace OxmLibrary.CodeGeneration
             else
             {
                 // A missed lookup stores null in the cache, so later calls for the same type
-                // return null at once even if a matching schema is added afterwards.
-                simpleType = this.Descendants().FirstOrDefault(a => a.Attribute("name") != null && a.Attribute("name").Value == propertyType && a.Name.LocalName == "simpleType");
+                // return null at once even if a matching schema is added afterwards. This
+                // collection's own documents are searched whole first, since the descendants
+                // index keeps only the first item of each name.
+                simpleType = this.schemaCollection.Descendants().Concat(this.Descendants()).FirstOrDefault(a => a.Attribute("name") != null && a.Attribute("name").Value == propertyType && a.Name.LocalName == "simpleType");
                 SimpleTypesCache.Add(propertyType, simpleType);
             }
 
@@ -428,10 +430,9 @@ namespace OxmLibrary.CodeGeneration
                     xdoc.Elements().FirstOrDefault(a => a.Name.LocalName == "schema").Elements())
                 {
                     XAttribute nameAtt = xel.Attribute("name");
-                    // Index keys are the "name" values of top-level children; a second top-level
-                    // child with the same name in any added document makes Dictionary.Add throw,
-                    // so names must be unique across the whole collection.
-                    if (nameAtt != null) elementsIndex.Add(nameAtt.Value, xel);
+                    // Index keys are the "name" values of top-level children; like the
+                    // non-indexed lookup, the first child with a name wins, in document order.
+                    if (nameAtt != null && !elementsIndex.ContainsKey(nameAtt.Value)) elementsIndex.Add(nameAtt.Value, xel);
 
 
                 }

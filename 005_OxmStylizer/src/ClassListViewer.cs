@@ -88,10 +88,10 @@ namespace OxmStylizer
 
         private void classesView_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
         {
-            // ItemSelectionChanged fires for deselected items as well, so the class of an item
-            // losing selection is also looked up and reported. GetClass must have a handler; a
+            // ItemSelectionChanged fires for deselected items as well; an item losing selection
+            // leaves no class selected, and that is reported too. GetClass must have a handler; a
             // missing one throws here.
-            SelectedClass = GetClass(e.Item.SubItems[0].Text);
+            SelectedClass = e.IsSelected ? GetClass(e.Item.SubItems[0].Text) : null;
             // Raised on every selection change, even when SelectedClass stays the same and no
             // PropertyChanged was raised.
             OnSelectedClassChanged(selectedClass);

@@ -53,9 +53,10 @@ namespace OxmCodeGeneration
         public override void WriteAssignFieldWithValue(TextWriter sb, PropertyDescriptor pd)
         {
             string valueToWrite = pd.DefaultValue;
-            // Only types whose name starts with "String" get quoted; every other default is
-            // written as a raw literal, so it must already be valid Visual Basic.
-            if (pd.PType.StartsWith("String")) valueToWrite = '"' + valueToWrite + '"';
+            // Only types whose name starts with "String", in any case, get quoted, with quotes
+            // doubled; every other default is written as a raw literal, so it must already be
+            // valid Visual Basic.
+            if (pd.PType.StartsWith("String", StringComparison.OrdinalIgnoreCase)) valueToWrite = '"' + valueToWrite.Replace("\"", "\"\"") + '"';
             sb.Write("{0} = {1}\r\n", pd.PName, valueToWrite);
         }
 
@@ -193,7 +194,7 @@ namespace OxmCodeGeneration
         public override string GetAttribute(string attributeName, params string[] parameters)
         {
             string temp = string.Join(",", parameters);
-            return string.Format("<{0}({1})>_ \r\n", attributeName, temp);
+            return string.Format("<{0}({1})> _\r\n", attributeName, temp);
         }
 
 
@@ -201,17 +202,17 @@ namespace OxmCodeGeneration
         {
             if (pd.IsAttribute)
             {
-                sb.Write("<{0}(\"{1}\")>_ \r\n", "OxmXmlAttribute", pd.PName);
+                sb.Write("<{0}(\"{1}\")> _\r\n", "OxmXmlAttribute", pd.PName);
             }
 
             if (pd.OverRideName != pd.PName && !string.IsNullOrEmpty(pd.OverRideName))
             {
-                sb.Write("<{0}(\"{1}\")>_ \r\n", "OxmOverrideElementName", pd.OverRideName);
+                sb.Write("<{0}(\"{1}\")> _\r\n", "OxmOverrideElementName", pd.OverRideName);
             }
 
             if (!string.IsNullOrEmpty(validationRegex))
             {
-                sb.Write("<{1}(\"{0}\")>_ {2}", validationRegex, "OxmRegexValidatorAttribute", Environment.NewLine);
+                sb.Write("<{1}(\"{0}\")> _{2}", validationRegex, "OxmRegexValidatorAttribute", Environment.NewLine);
             }
         }
 
@@ -294,7 +295,8 @@ namespace OxmCodeGeneration
                        currentLine == "Set" ||
                        currentLine.StartsWith("Namespace") ||
                        currentLine.StartsWith("Select Case") ||
-                   System.Text.RegularExpressions.Regex.IsMatch(currentLine, @"(Public|Private|Protected)\s(Default\s|Partial\s|Overrides\s)?(ReadOnly\s)?(Sub|Property|Class|Function)");
+                       currentLine.StartsWith("If ") ||
+                   System.Text.RegularExpressions.Regex.IsMatch(currentLine, @"(Public|Private|Protected)\s(Default\s|Partial\s|Overrides\s)?(ReadOnly\s)?(Sub|Property|Class|Function|Enum)");
             }
             return false;
         }
@@ -310,8 +312,8 @@ namespace OxmCodeGeneration
         {
             string typename = propertyType;
             // Repeated elements turn into an array, or with custom collections into
-            // CollectionType(Of T)(); for example "String" becomes "List(Of String)()".
-            if (pd.PMaxCount > 1) typename = (config.UseCustomCollections ? config.CollectionTypeForGeneration + "(Of " : string.Empty) + typename + (config.UseCustomCollections ? ")()" : "()");
+            // CollectionType(Of T); for example "String" becomes "List(Of String)".
+            if (pd.PMaxCount > 1) typename = (config.UseCustomCollections ? config.CollectionTypeForGeneration + "(Of " : string.Empty) + typename + (config.UseCustomCollections ? ")" : "()");
             sb.Write("Private _{0} As {1}\r\n\r\n", pd.PName, typename);
 
             WriteAttributes(sb, pd, validationRegex);
@@ -319,10 +321,10 @@ namespace OxmCodeGeneration
             sb.Write("Get\r\n");
             if (config.UseCustomCollections && pd.PMaxCount > 1)
             {
-                // Opens an If with no End If; the getter then creates the collection on first
-                // read.
+                // The getter creates the collection on first read.
                 sb.Write("If _{0} Is Nothing Then\r\n", pd.PName);
-                sb.Write("  _{0} = New {1}(Of RuleCheckeroxm)()\r\n", pd.PName, typename);
+                sb.Write("  _{0} = New {1}()\r\n", pd.PName, typename);
+                sb.Write("End If\r\n");
             }
             sb.Write("Return _{0}\r\n", pd.PName);
             sb.Write("End Get\r\n");
