@@ -46,12 +46,16 @@ namespace OxmLibrary
             if (theCollection == null)
             {
                 theCollection = new XSchemaCollection();
-                // A new prefixed collection copies only the flag, not the indexes. Its own
-                // PerformIndexation must run before lookups rely on it.
                 theCollection.indexed = this.Indexed;
                 schemasUnderDifferentNameSpace.Add(prefix, theCollection);
             }
             theCollection.Add(xel);
+            // When this collection is already indexed, the prefixed one is indexed again so that
+            // its lookups see the new document.
+            if (this.Indexed)
+            {
+                theCollection.PerformIndexation();
+            }
         }
 
 
@@ -147,9 +151,10 @@ namespace OxmLibrary
                 }
                 return elementsIndex[name];
             }
+            // Like the indexed path, this matches the name attribute of the top-level items.
             var element = schemaCollection
-                .SelectMany(doc => doc.Elements(), (doc, elem) => new { doc = doc, elem = elem })
-                .Where(a => a.elem.Name.LocalName == name)
+                .SelectMany(doc => doc.Root.Elements(), (doc, elem) => new { doc = doc, elem = elem })
+                .Where(a => (string)a.elem.Attribute("name") == name)
                 .Select(a => a.elem).FirstOrDefault();
             return (element);
         }
@@ -215,8 +220,9 @@ namespace OxmLibrary
 
             if (Indexed)
             {
-                // With indexing on, only names present in the index are served by this lookup.
-                return descendentsIndex[name];
+                // With indexing on, only names present in the index are served by this lookup;
+                // any other name gives null.
+                return descendentsIndex.ContainsKey(name) ? descendentsIndex[name] : null;
             }
             foreach(XDocument schema in schemaCollection)
             {
@@ -294,8 +300,9 @@ namespace OxmLibrary
                 else
                 {
                     // A failed search still caches null for this name, so later calls return null
-                    // without searching again.
-                    simpleTypeDefinition = Descendants().FirstOrDefault(a => a.Attribute("name") != null && a.Attribute("name").Value == propertyType && a.Name.LocalName == "simpleType");
+                    // without searching again. The own documents are searched whole first, since the
+                    // descendants index keeps only the first item of each name.
+                    simpleTypeDefinition = schemaCollection.Descendants().Concat(Descendants()).FirstOrDefault(a => a.Attribute("name") != null && a.Attribute("name").Value == propertyType && a.Name.LocalName == "simpleType");
                     SimpleTypesCache.Add(propertyType, simpleTypeDefinition);
                 }
             }
@@ -314,12 +321,12 @@ namespace OxmLibrary
             foreach (XDocument schema in schemaCollection)
             {
                 // Index top-level children of each document's "schema" root by their name
-                // attribute, and every named descendant. Adding a top-level name that is already
-                // present throws, including when it comes from a different document.
+                // attribute, and every named descendant. The first top-level item of a name is
+                // kept, in document order across documents.
                 foreach (XElement x in schema.Elements().FirstOrDefault(a => a.Name.LocalName == "schema").Elements())
                 {
                     var attName = x.Attribute("name");
-                    if (attName != null)
+                    if (attName != null && !elementsIndex.ContainsKey(attName.Value))
                     {
                         elementsIndex.Add(attName.Value, x);
                     }

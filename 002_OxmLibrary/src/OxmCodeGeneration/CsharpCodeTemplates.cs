@@ -35,11 +35,12 @@ namespace OxmLibrary.OxmCodeGeneration
 		public override void WriteAssignFieldWithValue(System.IO.TextWriter sb, PropertyDescriptor pd)
 		{
 			string s = pd.DefaultValue;
-			// Defaults for string-typed properties are wrapped in double quotes as given, so a
-			// default of abc becomes "abc"; other types are written verbatim.
+			// Defaults for string-typed properties are wrapped in double quotes, with backslashes
+			// and quotes escaped, so a default of abc becomes "abc"; other types are written
+			// verbatim.
 			if (pd.PType.StartsWith("string"))
 			{
-				s = '"' + s + '"';
+				s = '"' + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"';
 			}
 			sb.Write("{0} = {1};\r\n", pd.PName, s);
 		}
@@ -55,11 +56,12 @@ namespace OxmLibrary.OxmCodeGeneration
 		public override void InnerWriteClassTemplateHeader(System.IO.TextWriter sb, ClassDescriptor cd, string InheritsFrom,bool enableDataBinding)
 		{
 			// The format slots are name {0}, colon {2}, base {1}; the colon is written only when a
-			// base type is given, e.g. "public partial class Foo : ElementBase".
+			// base type is given, e.g. "public partial class Foo : ElementBase"; without a base the
+			// interface list starts with it.
 			sb.Write("public partial class {0} {2} {1}", cd.OxmName, InheritsFrom, (InheritsFrom != string.Empty ? ":" : string.Empty));
             if (enableDataBinding)
             {
-                sb.Write(", INotifyPropertyChanged");
+                sb.Write(InheritsFrom != string.Empty ? ", INotifyPropertyChanged" : ": INotifyPropertyChanged");
             }
             sb.WriteLine();
 			sb.WriteLine("{\r\n");

@@ -86,7 +86,9 @@ namespace OxmLibrary.OxmCodeGeneration
         public void ReadXml(XmlReader reader)
         {
             var ser = new XmlSerializer(typeof(List<GenerationAdditionalParameters>));
+            reader.ReadStartElement();
             var newParams = (List<GenerationAdditionalParameters>)ser.Deserialize(reader);
+            reader.ReadEndElement();
             foreach (var param in newParams)
             {
                 // Add throws on a duplicate key, whether the duplicate is already in the

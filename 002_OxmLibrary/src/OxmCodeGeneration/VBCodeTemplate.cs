@@ -35,12 +35,12 @@ namespace OxmCodeGeneration
         {
             string value = pd.DefaultValue;
 
-            // Only types whose name starts with String get quotes; other defaults are written
-            // verbatim and must already be valid VB literals. Example: Title, String, abc gives
-            // Title = "abc".
-            if (pd.PType.StartsWith("String"))
+            // Only types whose name starts with String, in any case, get quotes, with quotes
+            // doubled; other defaults are written verbatim and must already be valid VB literals.
+            // Example: Title, String, abc gives Title = "abc".
+            if (pd.PType.StartsWith("String", StringComparison.OrdinalIgnoreCase))
             {
-                value = '"' + value + '"';
+                value = '"' + value.Replace("\"", "\"\"") + '"';
             } // if
 
             sb.Write("{0} = {1}\r\n", pd.PName, value);
@@ -171,8 +171,9 @@ namespace OxmCodeGeneration
             List<ClassDescriptor> ClassDetails
             )
         {
+            // The attribute text ends with its own line break, after the line continuation.
             if (AddSerializeableAttribute)
-                sb.WriteLine(SerializableAttribute);
+                sb.Write(SerializableAttribute);
 
             sb.WriteLine("Public Class New1Factory");
             sb.WriteLine("   Inherits ElementBase");
@@ -222,24 +223,24 @@ namespace OxmCodeGeneration
         public override string GetAttribute(string attributeName, params string[] parameters)
         {
             string r = string.Join(",", parameters);
-            return string.Format("<{0}({1})>_ \r\n", attributeName, r);
+            return string.Format("<{0}({1})> _\r\n", attributeName, r);
         }
 
         private void WriteAttributes(TextWriter sb, PropertyDescriptor pd, string validationRegex)
         {
             if (pd.IsAttribute)
             {
-                sb.Write("<{0}(\"{1}\")>_ \r\n", "OxmXmlAttribute", pd.PName);
+                sb.Write("<{0}(\"{1}\")> _\r\n", "OxmXmlAttribute", pd.PName);
             }
 
             if (pd.OverRideName != pd.PName && !string.IsNullOrEmpty(pd.OverRideName))
             {
-                sb.Write("<{0}(\"{1}\")>_ \r\n", "OxmOverrideElementName", pd.OverRideName);
+                sb.Write("<{0}(\"{1}\")> _\r\n", "OxmOverrideElementName", pd.OverRideName);
             }
 
             if (!string.IsNullOrEmpty(validationRegex))
             {
-                sb.Write("<{1}(\"{0}\")>_ {2}", validationRegex, "OxmRegexValidatorAttribute", Environment.NewLine);
+                sb.Write("<{1}(\"{0}\")> _{2}", validationRegex, "OxmRegexValidatorAttribute", Environment.NewLine);
             }
         }
 
@@ -320,7 +321,8 @@ namespace OxmCodeGeneration
                 currentLine == "Set" || 
                 currentLine.StartsWith("Namespace") ||
                 currentLine.StartsWith("Select Case") ||
-                System.Text.RegularExpressions.Regex.IsMatch(currentLine, @"(Public|Private|Protected)\s(Default\s|Partial\s|Overrides\s)?(ReadOnly\s)?(Sub|Property|Class|Function)"));
+                currentLine.StartsWith("If ") ||
+                System.Text.RegularExpressions.Regex.IsMatch(currentLine, @"(Public|Private|Protected)\s(Default\s|Partial\s|Overrides\s)?(ReadOnly\s)?(Sub|Property|Class|Function|Enum)"));
         }
 
         public override bool CheckForEmptyLine(string currentLine, string nextLine)
@@ -336,13 +338,13 @@ namespace OxmCodeGeneration
             var fullPropType = propertyType;
 
             // Multi-valued properties become arrays: String gives String(), or with custom
-            // collections named List, List(Of String)().
+            // collections named List, List(Of String).
             if (pd.PMaxCount > 1)
                 fullPropType = (config.UseCustomCollections
                                     ? config.CollectionTypeForGeneration + "(Of "
                                     : string.Empty) +
                                fullPropType + (config.UseCustomCollections
-                                                   ? ")()"
+                                                   ? ")"
                                                    : "()");
 
             // Private m_Name As String
@@ -362,7 +364,8 @@ namespace OxmCodeGeneration
             {
                 // If Name Is Nothing Then
                 sb.Write("If _{0} Is Nothing Then\r\n", pd.PName);
-                sb.Write("  _{0} = New {1}(Of RuleCheckeroxm)()\r\n", pd.PName, fullPropType);
+                sb.Write("  _{0} = New {1}()\r\n", pd.PName, fullPropType);
+                sb.Write("End If\r\n");
             }
 
             // Return m_Name

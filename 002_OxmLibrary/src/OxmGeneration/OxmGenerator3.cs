@@ -71,10 +71,12 @@ namespace OxmLibrary.OxmGeneration
       
 
         /// <summary>
-        /// Used only by XmlSerializer. It leaves alreadyIncluded null, so AddXsd or AddSchema on a
-        /// deserialized instance fails until the list is created.
+        /// Used only by XmlSerializer.
         /// </summary>
-        private OxmGenerator3() { }
+        private OxmGenerator3()
+        {
+            alreadyIncluded = new List<string>();
+        }
 
         /// <summary>
         /// Config is the shared default configuration object, so setting its code generator here
@@ -146,7 +148,10 @@ namespace OxmLibrary.OxmGeneration
         {
             XmlSerializer serializer = new XmlSerializer(typeof(OxmGenerator3));
             XmlReader r = System.Xml.XmlReader.Create(path);
-            var returnValue = serializer.Deserialize(r) as OxmGenerator3;
+            OxmGenerator3 returnValue;
+            // The file is closed whether or not it deserializes.
+            try { returnValue = serializer.Deserialize(r) as OxmGenerator3; }
+            finally { r.Close(); }
             returnValue.ClassDetails.ForEach(cla => {
                 cla.Generator = returnValue;
                 cla.Properties.ForEach( prop => { 
@@ -156,7 +161,6 @@ namespace OxmLibrary.OxmGeneration
             // The code template is not part of the saved file, so the caller's template is
             // attached after loading.
             returnValue.Config.currentCodeGenerator = templateBase;
-            r.Close();
             return returnValue;
         }
 
@@ -269,6 +273,7 @@ namespace OxmLibrary.OxmGeneration
                 XmlInferingHelpers helper = new XmlInferingHelpers(this);
                 XElement root = XElement.Parse(xml);
                 var descriptor = helper.TurnElementIntoClass(root, 1);
+                AddClasses(descriptor);
                 return "Successful parsing...";
             }
             catch
@@ -319,11 +324,11 @@ namespace OxmLibrary.OxmGeneration
             XElement root = schemaRoot.Elements().First();
 
             // Imports without schemaLocation are skipped. An import without a namespace attribute
-            // throws at the Value read below.
+            // gets an empty prefix.
             var importList = schemaRoot.Descendants().Where(a => a.Name.LocalName == "import" && a.Attribute("schemaLocation") != null).ToList();
             importList.ForEach(item =>
                 {
-                    string nameSpace = item.Attribute("namespace").Value;
+                    string nameSpace = (string)item.Attribute("namespace");
                     // The import's prefix is found by matching the namespace to the value of any
                     // attribute on the schema root, usually an xmlns declaration. With no match
                     // the prefix is empty.
@@ -362,11 +367,15 @@ namespace OxmLibrary.OxmGeneration
                 {
                     XSDHelpers.RecursiveParse(this, root, classes, enumerations, 1, allSchemas);
                 }
-                // NextNode can be a comment or text node; the cast makes it null and stops the
-                // walk early, so top-level items after a comment are not parsed.
-                next = root.NextNode as XElement;               
+                // Comments and text between top-level items are stepped over.
+                next = root.ElementsAfterSelf().FirstOrDefault();
                 root = next;
             } while (next != null);
+            // The top-level schema is recorded too, so adding it again is refused like an include.
+            if (!string.IsNullOrEmpty(xsdPath))
+            {
+                alreadyIncluded.Add(xsdPath);
+            }
             return true;
         }
 
@@ -637,18 +646,23 @@ namespace OxmLibrary.OxmGeneration
 
             
 
+            // An empty <Classes /> has no end tag: this Read already moves past it.
+            bool hasClasses = !r.IsEmptyElement;
             r.Read();
             serializer = new XmlSerializer(typeof(ClassDescriptor));
             classes = new Dictionary<string, ClassDescriptor>();
-            // A Classes element with no children ends the loop at once and leaves an empty
-            // dictionary. A repeated ClassName throws from Dictionary.Add.
-            while (r.NodeType != XmlNodeType.EndElement)
+            // A Classes element with no children leaves an empty dictionary. A repeated ClassName
+            // throws from Dictionary.Add.
+            while (hasClasses && r.NodeType != XmlNodeType.EndElement)
             {
                 ClassDescriptor cd = serializer.Deserialize(r) as ClassDescriptor;
                 classes.Add(cd.ClassName, cd);
             }
 
-            r.Read();
+            if (hasClasses)
+            {
+                r.Read();
+            }
             // Enumerations is optional on read; when it is absent the enumerations field keeps
             // whatever it held before, which for a deserialized instance is the value from the
             // parameterless constructor.
@@ -772,9 +786,8 @@ namespace OxmLibrary.OxmGeneration
             }
             allSchemas.Add(xdocument);
             XElement root = schemaRoot.Elements().First();
-            // The search for includes starts from the first child of the schema, not the schema
-            // root itself.
-            var list = root.Descendants().Where(a => a.Name.LocalName == "include").ToList();
+            // The search for includes starts from the schema root itself.
+            var list = schemaRoot.Descendants().Where(a => a.Name.LocalName == "include").ToList();
             foreach (XElement item in list)
             {
                 allSchemas.Add(
@@ -811,9 +824,13 @@ namespace OxmLibrary.OxmGeneration
                 element = element.NextNode;
             }while(element != null);
                 
-            // Entries are keyed by target namespace when there is one, otherwise by location,
-            // matching both checks in AddXDocument.
-            alreadyIncluded.Add(string.IsNullOrEmpty(nsTargetNameSpace) ? xsd : nsTargetNameSpace);
+            // Entries are keyed by location, which the check above uses, and by target namespace
+            // when there is one, which AddXDocument checks as well.
+            alreadyIncluded.Add(xsd);
+            if (!string.IsNullOrEmpty(nsTargetNameSpace))
+            {
+                alreadyIncluded.Add(nsTargetNameSpace);
+            }
             return allSchemas;
         }
 
