@@ -121,9 +121,9 @@ namespace OxmLibrary.Tests
             var path = Path.Combine(TestSupport.NewFolder(), "shelf.xsd");
             var enumerated = string.Concat(new[] { "a", "b", "c", "d" }.Select(name => "<xs:attribute name=\"" + name +
                 "\"><xs:simpleType><xs:restriction base=\"xs:string\"><xs:enumeration value=\"x\"/></xs:restriction></xs:simpleType></xs:attribute>"));
-            File.WriteAllText(path, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:complexType name=\"Shelf\"><xs:sequence>" +
+            File.WriteAllText(path, XsdImportTests.Schema("<xs:complexType name=\"Shelf\"><xs:sequence>" +
                 "<xs:element name=\"label\" type=\"xs:string\" default=\"say &quot;hi&quot;\"/><xs:element name=\"book\" type=\"xs:string\" maxOccurs=\"unbounded\"/>" +
-                "</xs:sequence>" + enumerated + "</xs:complexType></xs:schema>");
+                "</xs:sequence>" + enumerated + "</xs:complexType>"));
             var generator = OxmGenerator3.FromXsd(path, TestSupport.Template("VB"));
             generator.Config.UseCustomCollections = true;
             generator.Config.SetDefaultValuesInConstructor = true;

@@ -8,7 +8,7 @@ namespace OxmLibrary.Tests
 {
     public class XsdImportTests
     {
-        static string Schema(string body)
+        internal static string Schema(string body)
         {
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\">" + body + "</xs:schema>";
         }
