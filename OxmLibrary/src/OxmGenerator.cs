@@ -40,34 +40,32 @@ namespace OxmLibrary
       CreateClassesCs();
     }
 
-    private void AppendAssignerMethod(StringBuilder classFile, string p)
+    private void AppendAssignerMethod(StringBuilder classFile, string propertyName)
     {
-      string realClassToAssignTo = p + "oxm";
+      string realClassToAssignTo = propertyName + "oxm";
       classFile.Append("public void Assign");
-      classFile.Append(p);
+      classFile.Append(propertyName);
       classFile.Append("(ElementBase[] elements)");
       classFile.Append(LINEDOWN);
       classFile.Append(opener);
       // Generated body: ElementBase items are cast to the oxm class, so each item must already be
       // an instance of that class.
-      classFile.AppendFormat("{0} = new {1}[elements.Length];", p, realClassToAssignTo);
+      classFile.AppendFormat("{0} = new {1}[elements.Length];", propertyName, realClassToAssignTo);
       classFile.Append(LINEDOWN);
       classFile.Append("for (int i = 0; i < elements.Length; i++)");
       classFile.Append(LINEDOWN);
       classFile.Append(opener);
-      classFile.AppendFormat("{0}[i] = ({1})elements[i];", p, realClassToAssignTo);
+      classFile.AppendFormat("{0}[i] = ({1})elements[i];", propertyName, realClassToAssignTo);
       classFile.Append(LINEDOWN);
       classFile.Append(closer);
       classFile.Append(closer);
     }
 
-    private void AppendAttributes(IEnumerable<XAttribute> iEnumerable, StringBuilder classFile)
+    private void AppendAttributes(IEnumerable<XAttribute> attributes, StringBuilder classFile)
     {
-      var attr = from att in iEnumerable
-                 select att;
       int tempInt;
       bool tempBool;
-      foreach (XAttribute oneAtt in attr)
+      foreach (XAttribute oneAtt in attributes)
       {
         classFile.Append("public ");
         //bug: if an attribute is obviously a number it will be of type int .. even though it might be an any object
@@ -81,10 +79,10 @@ namespace OxmLibrary
       }
     }
 
-    private void AppendConstructor(StringBuilder classFile, string p)
+    private void AppendConstructor(StringBuilder classFile, string elementName)
     {
       // Only the root class, at depth 1, receives this parsing constructor.
-      classFile.AppendFormat("public {0}oxm(string xml){1}", p, LINEDOWN);
+      classFile.AppendFormat("public {0}oxm(string xml){1}", elementName, LINEDOWN);
       classFile.Append(opener);
       classFile.Append("XElement _xml = XElement.Parse(xml);");
       classFile.Append(LINEDOWN);
@@ -99,23 +97,23 @@ namespace OxmLibrary
       classFile.Append(closer);
     }
 
-    private void AppendIndexer(StringBuilder classFile, string p)
+    private void AppendIndexer(StringBuilder classFile, string propertyName)
     {
-      classFile.AppendFormat("public {0}oxm this[int indexer]", p);
+      classFile.AppendFormat("public {0}oxm this[int indexer]", propertyName);
       classFile.Append(LINEDOWN);
       classFile.Append(opener);
       // The braces go in as format arguments because literal braces in an AppendFormat pattern
       // would need escaping.
-      classFile.AppendFormat("get {0} return {1}[indexer]; {2}", '{', p, '}');
+      classFile.AppendFormat("get {0} return {1}[indexer]; {2}", '{', propertyName, '}');
       classFile.Append(LINEDOWN);
-      classFile.AppendFormat("set {0} {1}[indexer] = value; {2}", '{', p, '}');
+      classFile.AppendFormat("set {0} {1}[indexer] = value; {2}", '{', propertyName, '}');
       classFile.Append(LINEDOWN);
       classFile.Append(closer);
     }
 
-    private void AppendInnerText(StringBuilder classFile, string p)
+    private void AppendInnerText(StringBuilder classFile, string elementName)
     {
-      classFile.AppendFormat("public string {0}InnerText {1}get; set;{2}", p, '{', '}');
+      classFile.AppendFormat("public string {0}InnerText {1}get; set;{2}", elementName, '{', '}');
       classFile.Append(LINEDOWN);
     }
 
@@ -172,13 +170,13 @@ namespace OxmLibrary
       }
     }
 
-    private bool PossibleArray(string p, string p_2)
+    private bool PossibleArray(string name, string parent)
     {
-      p = p.ToLower();
-      p_2 = p_2.ToLower();
+      name = name.ToLower();
+      parent = parent.ToLower();
       // Plural test: "item" matches "items", "itemlist" or "itemies"; the last form drops the
       // final letter, so "category" matches "categories". An empty name makes Substring throw.
-      return p + "s" == p_2 || p + "list" == p_2 || p.Substring(0, p.Length - 1) + "ies" == p_2;
+      return name + "s" == parent || name + "list" == parent || name.Substring(0, name.Length - 1) + "ies" == parent;
     }
 
     private void TurnElementIntoClass(XElement element, int depth)
@@ -198,11 +196,11 @@ namespace OxmLibrary
       //that is group all by name (only one)
       //make properties
       //so we dont make double twice (since xelements come more often)
-      var groupedEements = from elem in element.Elements()
+      var groupedElements = from elem in element.Elements()
                            group elem by elem.Name into oneOfThem
                            select oneOfThem.First();
       //iterating elements
-      foreach (var oneRes in groupedEements)
+      foreach (var oneRes in groupedElements)
       {
         var newEl = from elem in element.Elements()
                     where elem.Name == oneRes.Name
@@ -252,7 +250,7 @@ namespace OxmLibrary
           AppendAssignerMethod(classFile, oneRes.Name.LocalName);
       }//done appending properties
       // Element text is kept only when the element has no child elements.
-      if (groupedEements.Count() == 0 && element.Value != "")
+      if (groupedElements.Count() == 0 && element.Value != "")
         AppendInnerText(classFile, element.Name.LocalName);
       classFile.Append("public override string ElementName" + LINEDOWN);
       classFile.AppendFormat("{0}get {1} return \"{2}\";{3}{4}{5}", opener, '{', element.Name.LocalName, '}', LINEDOWN, closer);
