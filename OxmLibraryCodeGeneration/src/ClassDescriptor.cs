@@ -71,11 +71,11 @@ namespace OxmLibrary.CodeGeneration
             {
                 // Reads the namespace from the document's root element, so complexType must belong
                 // to an XDocument.
-                var ss =
+                var targetNamespace =
                     complexType.Document.Elements().FirstOrDefault().Attribute("targetNamespace");
-                if (ss != null)
+                if (targetNamespace != null)
                 {
-                    Add("xmlns", PropertyDescriptor.XMLNSAttribute(ss, generator));
+                    Add("xmlns", PropertyDescriptor.XMLNSAttribute(targetNamespace, generator));
 
                 }
             }
@@ -251,7 +251,7 @@ namespace OxmLibrary.CodeGeneration
         /// Only an empty class without an inner-text flag gets the property; otherwise returns
         /// null. For "Price", the key is "PriceInnerText".
         /// </summary>
-        public PropertyDescriptor TryToAddInnerText(int p)
+        public PropertyDescriptor TryToAddInnerText(int depth)
         {
             if (Count == 0 && !HasInnerTextProperty)
             {
@@ -310,16 +310,16 @@ namespace OxmLibrary.CodeGeneration
         public void Merge(ClassDescriptor check)
         {
             var toRemove = string.Empty;
-            foreach (var innerTexty in check.Where(a => !ContainsKey(a.Key)))
+            foreach (var missingProperty in check.Where(a => !ContainsKey(a.Key)))
             {
                 // Inner text is added here only if this class has no properties yet.
-                if (innerTexty.Key.EndsWith("InnerText"))
+                if (missingProperty.Key.EndsWith("InnerText"))
                 {
                     if (!HasInnerTextProperty)
                     {
                         TryToAddInnerText(0);
                     }
-                    toRemove = innerTexty.Key;
+                    toRemove = missingProperty.Key;
                 }
             }
             // Removal waits until after the loop, because changing check while enumerating it

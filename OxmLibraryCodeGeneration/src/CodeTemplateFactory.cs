@@ -26,7 +26,7 @@ namespace OxmLibrary.CodeGeneration
         /// Scanned once, when the class is first used: assemblies loaded later are never seen, and
         /// System, Microsoft and mscorlib assemblies are skipped.
         /// </summary>
-        static readonly List<Type> AllTYpes =
+        static readonly List<Type> AllTypes =
                AppDomain.CurrentDomain.GetAssemblies()
                   .Where(a => !a.GetName().Name.StartsWith("System") && !a.GetName().Name.StartsWith("Microsoft") && a.GetName().Name != "mscorlib")
                   .Select(assembly => assembly.GetTypes().Where(a => IsCodeTemplate(a)))
@@ -44,14 +44,14 @@ namespace OxmLibrary.CodeGeneration
         public static List<Type> GetTypes()
         {
             // Returns a copy so callers cannot change the cached list.
-            return new List<Type>(AllTYpes);
+            return new List<Type>(AllTypes);
         }
 
         public CodeTemplateBase Create(string typename)
         {
             // Falls back to a default configuration of the template's own when none was set.
             var configuration = config ?? GenerationConfiguration.DefaultConfiguration;
-            Type type = AllTYpes.FirstOrDefault(a => a.FullName == typename);
+            Type type = AllTypes.FirstOrDefault(a => a.FullName == typename);
             // An unknown full type name gives null instead of throwing.
             if (type == null) return null;
                             

@@ -39,13 +39,13 @@ namespace OxmLibrary.CodeGeneration
 
         public override void WriteAssignFieldWithValue(TextWriter sb, PropertyDescriptor pd)
         {
-            string td = pd.DefaultValue;
+            string defaultValue = pd.DefaultValue;
             // Only types whose name starts with "string" get their default wrapped in double
             // quotes, with backslashes and quotes escaped. Every other default is written verbatim
             // and must already be a valid C# literal.
-            if (pd.PType.StartsWith("string")) td = '"' + td.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"';
+            if (pd.PType.StartsWith("string")) defaultValue = '"' + defaultValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"';
 
-            sb.Write("{0} = {1};\r\n", pd.PName, td);
+            sb.Write("{0} = {1};\r\n", pd.PName, defaultValue);
         }
 
         public override void WriteClassTemplateFooter(System.IO.TextWriter sb, ClassDescriptor cd)
@@ -178,7 +178,7 @@ namespace OxmLibrary.CodeGeneration
             sb.Write("{\r\n");
             sb.Write("get { return \"Factory Layer\"; }\r\n");
             sb.Write("}\r\n");
-            sb.Write(string.Format("public override ElementBase Produce(string element, string param)"));
+            sb.Write("public override ElementBase Produce(string element, string param)");
             sb.WriteLine();
             sb.Write("{\r\n");
             sb.Write("switch (element)");
@@ -276,9 +276,9 @@ namespace OxmLibrary.CodeGeneration
             sb.WriteLine();
         }
 
-        public override void WriteNameSpaceDecleration(System.IO.TextWriter sb, string TextWriter)
+        public override void WriteNameSpaceDecleration(System.IO.TextWriter sb, string NameSpace)
         {
-            sb.Write("using {0};\r\n", TextWriter);
+            sb.Write("using {0};\r\n", NameSpace);
         }
 
         public override void WriteXmlComment(System.IO.TextWriter sb, string Comment)

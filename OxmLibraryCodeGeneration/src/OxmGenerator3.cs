@@ -80,9 +80,9 @@ namespace OxmLibrary.CodeGeneration
             theRoot = XElement.Parse(xml);
         }
 
-        private string ConverPropertyType(string p)
+        private string ConvertPropertyType(string propertyType)
         {
-            return currentCodeGenerator.NormalizeDataType(p);
+            return currentCodeGenerator.NormalizeDataType(propertyType);
         }
 
         /// <summary>
@@ -116,9 +116,7 @@ namespace OxmLibrary.CodeGeneration
         {
             if (TextHelper.ConsoleWriter != null)
                 TextHelper.ConsoleWriter.WriteLine("Created Fresh Generator...");
-            OxmGenerator3 generator = new OxmGenerator3(templateBase);
-
-            return generator;
+            return new OxmGenerator3(templateBase);
         }
 
         public static OxmGenerator3 FromFile(string path, CodeTemplateBase templateBase)
@@ -127,9 +125,7 @@ namespace OxmLibrary.CodeGeneration
             {
                 throw new FileNotFoundException("File not found! " + path);
             }
-            OxmGenerator3 toReturn = new OxmGenerator3(File.ReadAllText(path), templateBase);
-
-            return toReturn;
+            return new OxmGenerator3(File.ReadAllText(path), templateBase);
 
         }
 
@@ -171,19 +167,19 @@ namespace OxmLibrary.CodeGeneration
         public bool AddClasses(IEnumerable<ClassDescriptor> newClasses)
         {
 
-            foreach (ClassDescriptor newClassDesriptor in newClasses)
+            foreach (ClassDescriptor newClassDescriptor in newClasses)
             {
-                if (classes.ContainsKey(newClassDesriptor.ClassName))
+                if (classes.ContainsKey(newClassDescriptor.ClassName))
                 {
                     // A class whose name already exists is merged into the existing descriptor
                     // rather than replacing it. The method always returns true.
-                    classes[newClassDesriptor.ClassName].Merge(newClassDesriptor);
+                    classes[newClassDescriptor.ClassName].Merge(newClassDescriptor);
                 }
                 else
                 {
 
 
-                    classes.Add(newClassDesriptor.ClassName, newClassDesriptor);
+                    classes.Add(newClassDescriptor.ClassName, newClassDescriptor);
                 }
             }
             return true;
@@ -287,8 +283,7 @@ namespace OxmLibrary.CodeGeneration
             var theXsdText = File.ReadAllText(fileN);
             var path = Path.GetDirectoryName(fileN);
             var doc = XDocument.Parse(theXsdText);
-            bool doneProcessing = AddXDocument(path, fileN, doc);
-            return doneProcessing;
+            return AddXDocument(path, fileN, doc);
         }
 
         bool AddXDocument(string schemaPath, string xsdPath, XDocument xdocument)
@@ -557,19 +552,19 @@ namespace OxmLibrary.CodeGeneration
 
             }
         }
-        public void MergeIntoClass(string mainClass, List<string> listOfClases)
+        public void MergeIntoClass(string mainClass, List<string> listOfClasses)
         {
             var mainD = classes[mainClass];
             // Select is lazy, but every lookup runs inside the loop before any class is removed at
             // the end. A missing name throws KeyNotFoundException.
-            var properties = listOfClases.Select(a => classes[a]);
+            var mergedClasses = listOfClasses.Select(a => classes[a]);
 
-            foreach (var item in properties)
+            foreach (var item in mergedClasses)
             {
                 mainD.Merge(item);
                 ChangeAllReferences(item, mainD);
             }
-            listOfClases.ForEach(removeIt => classes.Remove(removeIt));
+            listOfClasses.ForEach(removeIt => classes.Remove(removeIt));
         }
 
         /// <summary>
@@ -680,10 +675,10 @@ namespace OxmLibrary.CodeGeneration
 
         }
 
-        private void ParseElements(IEnumerable<XElement> iEnumerable, ClassDescriptor descriptor, int depth, string className)
+        private void ParseElements(IEnumerable<XElement> elements, ClassDescriptor descriptor, int depth, string className)
         {
             XmlInferingHelpers helper = new XmlInferingHelpers(this);
-            var classes = helper.ParseElements(iEnumerable, descriptor, depth, className);
+            var classes = helper.ParseElements(elements, descriptor, depth, className);
             AddClasses(classes);
         }
 
@@ -829,7 +824,7 @@ namespace OxmLibrary.CodeGeneration
                 TextHelper.FactoryName : descriptor.InheritsFrom != "Nothing" ? descriptor.InheritsFrom + "oxm" : string.Empty;
             CodeGenerator.WriteClassTemplateHeader(textWriter, descriptor, baseClass,
                 Configuration.EnableDataBinding);
-            int hasMultilplicity = 0;
+            int multiplicityCount = 0;
             string multiplicityName = string.Empty;
             string multiplicityProperty = string.Empty;
             // Properties marked DefaultValueOnly produce no member.
@@ -856,7 +851,7 @@ namespace OxmLibrary.CodeGeneration
                 CodeGenerator.WriteProperty(textWriter, property, null, propertyType, regexString, Config);
                 if (property.PMaxCount > 1 && property.Complex)
                 {
-                    hasMultilplicity++;
+                    multiplicityCount++;
                     multiplicityName = property.PName;
                     multiplicityProperty = property.OverRideName;
                 }
@@ -864,7 +859,7 @@ namespace OxmLibrary.CodeGeneration
 
             // An indexer is written only when exactly one complex collection property exists. With
             // two or more, none is written.
-            if (hasMultilplicity == 1)
+            if (multiplicityCount == 1)
             {
                 CodeGenerator.WriteIndexer(textWriter, multiplicityName, multiplicityProperty);
             }
@@ -885,8 +880,7 @@ namespace OxmLibrary.CodeGeneration
             CodeGenerator.WriteClassTemplateFooter(textWriter, descriptor);
 
 
-            var text = textWriter.GetStringBuilder().ToString();
-            return text;
+            return textWriter.GetStringBuilder().ToString();
         }
 
         public string PropertyToString(PropertyDescriptor property, bool fullProperty, string propertyType, string validationRegex)
@@ -911,8 +905,7 @@ namespace OxmLibrary.CodeGeneration
             if (this.Config.ProjectName != null) firstNamedClass = Config.ProjectName;
             firstNamedClass = string.IsNullOrEmpty(prefix) ? firstNamedClass : prefix;
 
-            var oxmAttached = firstNamedClass + "oxm";
-            return oxmAttached;
+            return firstNamedClass + "oxm";
         }
 
         public bool TargetNamespaceAware
@@ -927,22 +920,19 @@ namespace OxmLibrary.CodeGeneration
         /// </summary>
         public void TypographicalOrderOfClasses()
         {
-            ClassDescriptor descriptor;
-            foreach (var classDesc in classes.Values)
+            foreach (var descriptor in classes.Values)
             {
-                descriptor = classDesc;
                 descriptor.Depth = 1;
             }
-            foreach (var classDesc in classes.Values)
+            foreach (var descriptor in classes.Values)
             {
-                descriptor = classDesc;
-                foreach (var prod in descriptor.Values)
+                foreach (var property in descriptor.Values)
                 {
-                    if (prod.Complex && prod.PType.EndsWith("oxm"))
+                    if (property.Complex && property.PType.EndsWith("oxm"))
                     {
                         // Removing the three-character "oxm" suffix gives the dictionary key,
                         // which assumes OxmName is the class name plus "oxm".
-                        var complexClass = GetClass(prod.PType.Substring(0, prod.PType.Length - 3));
+                        var complexClass = GetClass(property.PType.Substring(0, property.PType.Length - 3));
                         complexClass.Depth += 1;
                     }
                 }

@@ -300,7 +300,7 @@ namespace OxmLibrary.CodeGeneration
             // Only the first child of the annotation is used, which is usually the documentation
             // text.
             ret.Comments = comments != null ? comments.Elements().FirstOrDefault().Value : string.Empty;
-            XAttribute OParentName = subElem.Attribute("name");
+            XAttribute parentName = subElem.Attribute("name");
 
             XElement simpleRef = null;
             bool hasEnum;
@@ -328,10 +328,10 @@ namespace OxmLibrary.CodeGeneration
 
                 hasEnum = simpleRef != null ? simpleRef.Descendants().Any(a => a.Name.LocalName == "enumeration") : false;
 
-                OParentName = attTypeDef.Attribute("name");
+                parentName = attTypeDef.Attribute("name");
                 // A referenced type is either an enum named after the definition plus "enu" or a
                 // plain string, whatever its restriction base is.
-                ret.PType = hasEnum ? OParentName.Value + "enu" : "string";
+                ret.PType = hasEnum ? parentName.Value + "enu" : "string";
             }
             else
             {

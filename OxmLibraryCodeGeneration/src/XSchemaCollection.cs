@@ -56,34 +56,34 @@ namespace OxmLibrary.CodeGeneration
         /// <summary>
         /// Add schema representation
         /// </summary>
-        /// <param name="xel"></param>
-        public void Add(XDocument xel)
+        /// <param name="document"></param>
+        public void Add(XDocument document)
         {
-            schemaCollection.Add(xel);
+            schemaCollection.Add(document);
         }
        
         /// <summary>
         /// Add schema with namespace
         /// </summary>
         /// <param name="prefix"></param>
-        /// <param name="xel"></param>
-        public void AddWithNamespace(String prefix, XDocument xel)
+        /// <param name="document"></param>
+        public void AddWithNamespace(String prefix, XDocument document)
         {
-            XSchemaCollection schema_collection = null;
+            XSchemaCollection prefixedCollection = null;
             
-            schemasUnderDifferentNameSpace.TryGetValue(prefix, out schema_collection);
+            schemasUnderDifferentNameSpace.TryGetValue(prefix, out prefixedCollection);
 
-            if (schema_collection == null)
+            if (prefixedCollection == null)
             {
-                schema_collection = new XSchemaCollection();
-                schema_collection.Indexed = this.Indexed;
-                schemasUnderDifferentNameSpace.Add(prefix, schema_collection);
+                prefixedCollection = new XSchemaCollection();
+                prefixedCollection.Indexed = this.Indexed;
+                schemasUnderDifferentNameSpace.Add(prefix, prefixedCollection);
             }
 
-            schema_collection.Add(xel);
+            prefixedCollection.Add(document);
             // When this collection is already indexed, the prefixed one is indexed again so that
             // its lookups see the new document.
-            if (this.Indexed) schema_collection.PerformIndexation();
+            if (this.Indexed) prefixedCollection.PerformIndexation();
         }
 
         public void AddWithNamespace(String prefix, XSchemaCollection schema)
@@ -110,29 +110,29 @@ namespace OxmLibrary.CodeGeneration
         {
             // Only this collection's own documents are copied; its prefixed collections, caches
             // and indexes are left behind.
-            foreach (XDocument xel in xsc.schemaCollection)
+            foreach (XDocument document in xsc.schemaCollection)
             {
-                this.Add(xel);
+                this.Add(document);
             }
         }
 
         /// <summary>
         /// Remove schema representation
         /// </summary>
-        /// <param name="xel"></param>
-        public void Remove(XDocument xel)
+        /// <param name="document"></param>
+        public void Remove(XDocument document)
         {
-            schemaCollection.Remove(xel);
+            schemaCollection.Remove(document);
         }
 
         /// <summary>
         /// Check for a specified schema definition
         /// </summary>
-        /// <param name="xel"></param>
+        /// <param name="document"></param>
         /// <returns></returns>
-        public bool Contains(XDocument xel)
+        public bool Contains(XDocument document)
         {
-            return schemaCollection.Contains(xel);
+            return schemaCollection.Contains(document);
         }
 
 
@@ -233,9 +233,9 @@ namespace OxmLibrary.CodeGeneration
         /// Search for the given name element with coundition
         /// </summary>
         /// <param name="name"></param>
-        /// <param name="Predict"></param>
+        /// <param name="predicate"></param>
         /// <returns></returns>
-        public XElement Element(String name, Predicate<XElement> Predict)
+        public XElement Element(String name, Predicate<XElement> predicate)
         {
             // Stays empty when the name has no prefix.
             String @namespace = String.Empty;
@@ -252,7 +252,7 @@ namespace OxmLibrary.CodeGeneration
             // The prefix is split off but not used, so "p:x" matches an element with tag local
             // name "x" in this or any prefixed collection.
             var result = (from elem in Elements() 
-                             where name == elem.Name.LocalName && Predict(elem)
+                             where name == elem.Name.LocalName && predicate(elem)
                          select elem).FirstOrDefault();
 
 
