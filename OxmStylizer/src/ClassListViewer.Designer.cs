@@ -17,8 +17,8 @@ namespace OxmStylizer
         {
             this.classesView = new System.Windows.Forms.ListView();
             this.classColumn = new System.Windows.Forms.ColumnHeader();
-            this.propCount = new System.Windows.Forms.ColumnHeader();
-            this.depthCLM = new System.Windows.Forms.ColumnHeader();
+            this.propertiesColumn = new System.Windows.Forms.ColumnHeader();
+            this.depthColumn = new System.Windows.Forms.ColumnHeader();
             this.SuspendLayout();
             // 
             // classesView
@@ -26,8 +26,8 @@ namespace OxmStylizer
             this.classesView.BackColor = System.Drawing.SystemColors.WindowFrame;
             this.classesView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.classColumn,
-            this.propCount,
-            this.depthCLM});
+            this.propertiesColumn,
+            this.depthColumn});
             this.classesView.Dock = System.Windows.Forms.DockStyle.Fill;
             this.classesView.ForeColor = System.Drawing.Color.Lime;
             this.classesView.FullRowSelect = true;
@@ -48,13 +48,13 @@ namespace OxmStylizer
             this.classColumn.Text = "Class Name";
             this.classColumn.Width = 191;
             // 
-            // propCount
+            // propertiesColumn
             // 
-            this.propCount.Text = "Properties";
+            this.propertiesColumn.Text = "Properties";
             // 
-            // depthCLM
+            // depthColumn
             // 
-            this.depthCLM.Text = "Depth";
+            this.depthColumn.Text = "Depth";
             // 
             // ClassListViewer
             // 
@@ -69,7 +69,7 @@ namespace OxmStylizer
 
         private System.Windows.Forms.ListView classesView;
         private System.Windows.Forms.ColumnHeader classColumn;
-        private System.Windows.Forms.ColumnHeader propCount;
-        private System.Windows.Forms.ColumnHeader depthCLM;
+        private System.Windows.Forms.ColumnHeader propertiesColumn;
+        private System.Windows.Forms.ColumnHeader depthColumn;
     }
 }
