@@ -33,13 +33,13 @@ namespace OxmLibrary
             } }
 
 
-        public void Add(XDocument xel)
+        public void Add(XDocument document)
         {
-            schemaCollection.Add(xel);
+            schemaCollection.Add(document);
         }
 
 
-        public void AddWithNamespace(string prefix, XDocument xel)
+        public void AddWithNamespace(string prefix, XDocument document)
         {
             XSchemaCollection theCollection = null;
             schemasUnderDifferentNameSpace.TryGetValue(prefix, out theCollection);
@@ -49,7 +49,7 @@ namespace OxmLibrary
                 theCollection.indexed = this.Indexed;
                 schemasUnderDifferentNameSpace.Add(prefix, theCollection);
             }
-            theCollection.Add(xel);
+            theCollection.Add(document);
             // When this collection is already indexed, the prefixed one is indexed again so that
             // its lookups see the new document.
             if (this.Indexed)
@@ -83,14 +83,14 @@ namespace OxmLibrary
             }
         }
 
-        public void Remove(XDocument xel)
+        public void Remove(XDocument document)
         {
-            schemaCollection.Remove(xel);
+            schemaCollection.Remove(document);
         }
 
-        public bool Contains(XDocument xel)
+        public bool Contains(XDocument document)
         {
-            return schemaCollection.Contains(xel);
+            return schemaCollection.Contains(document);
         }
 
         /// <summary>
@@ -135,9 +135,9 @@ namespace OxmLibrary
             // part. Only the text between the first and second colon is used.
             if(name.Contains(":"))
             {
-                var p = name.Split(':');
-                name = p[1];
-                var xsd = ElementFromSchema(p[0], name);
+                var split = name.Split(':');
+                name = split[1];
+                var xsd = ElementFromSchema(split[0], name);
                 if (xsd != null)
                 {
                     return xsd;
@@ -178,16 +178,16 @@ namespace OxmLibrary
         }
 
 
-        public XElement Element(string name, Predicate<XElement> Predict)
+        public XElement Element(string name, Predicate<XElement> predicate)
         {
             // The prefix is dropped here, so a match can come from any collection, own or
             // prefixed, in Elements() order.
             if (name.Contains(":"))
             {
-                var p = name.Split(':');
-                name = p[1];
+                var split = name.Split(':');
+                name = split[1];
             }
-            var element = Elements().Where(elem => name == elem.Name.LocalName && Predict(elem)).FirstOrDefault();
+            var element = Elements().Where(elem => name == elem.Name.LocalName && predicate(elem)).FirstOrDefault();
             return element;
         }
 
@@ -209,9 +209,9 @@ namespace OxmLibrary
         {
             if(name.Contains(":"))
             {
-                var p = name.Split(':');
-                name = p[1];
-                var xsd = DescendentFromSchema(p[0], name);
+                var split = name.Split(':');
+                name = split[1];
+                var xsd = DescendentFromSchema(split[0], name);
                 if(xsd != null)
                 {
                     return xsd;

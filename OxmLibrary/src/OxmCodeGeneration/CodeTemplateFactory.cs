@@ -41,7 +41,7 @@ namespace OxmLibrary.OxmCodeGeneration
                 select (from a in assembly.GetTypes() where IsCodeTemplate(a) select a))
                     .Aggregate((a, b) => a.Concat(b));
 
-            AllTYpes = codeTemplateTypes.ToList();
+            AllTypes = codeTemplateTypes.ToList();
         }
 
         private static bool IsCodeTemplate(Type a)
@@ -52,24 +52,24 @@ namespace OxmLibrary.OxmCodeGeneration
 
         public static List<Type> GetTypes()
         {
-            return new List<Type>(AllTYpes);
+            return new List<Type>(AllTypes);
         }
 
-        private static readonly List<Type> AllTYpes;
+        private static readonly List<Type> AllTypes;
 
         public CodeTemplateBase Create(string typename)
         {
             config = config ?? GenerationConfiguration.DefaultConfiguration;
             // Exact, case-sensitive full name, e.g. OxmCodeGeneration.VBCodeTemplate; unknown
             // names return null.
-            var ty = AllTYpes.FirstOrDefault(a => a.FullName == typename);
-            if (ty == null)
+            var type = AllTypes.FirstOrDefault(a => a.FullName == typename);
+            if (type == null)
                 return null;
 
-            var ctb = (CodeTemplateBase) Activator.CreateInstance(ty);
+            var template = (CodeTemplateBase) Activator.CreateInstance(type);
 
-            ctb.GenerateProvider();
-            return ctb;
+            template.GenerateProvider();
+            return template;
         }
     }
 }

@@ -34,15 +34,15 @@ namespace OxmLibrary.OxmCodeGeneration
 		}
 		public override void WriteAssignFieldWithValue(System.IO.TextWriter sb, PropertyDescriptor pd)
 		{
-			string s = pd.DefaultValue;
+			string defaultValue = pd.DefaultValue;
 			// Defaults for string-typed properties are wrapped in double quotes, with backslashes
 			// and quotes escaped, so a default of abc becomes "abc"; other types are written
 			// verbatim.
 			if (pd.PType.StartsWith("string"))
 			{
-				s = '"' + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"';
+				defaultValue = '"' + defaultValue.Replace("\\", "\\\\").Replace("\"", "\\\"") + '"';
 			}
-			sb.Write("{0} = {1};\r\n", pd.PName, s);
+			sb.Write("{0} = {1};\r\n", pd.PName, defaultValue);
 		}
 		public override void WriteClassTemplateFooter(System.IO.TextWriter sb, ClassDescriptor cd)
 		{
@@ -122,23 +122,23 @@ namespace OxmLibrary.OxmCodeGeneration
             // Generated enum names get the suffix "enu" appended to the descriptor name.
             sb.Write("public enum {0}enu {{{1}", ed.Name, "\r\n");
             int i = 1;
-            string tn, toWrite, xmlEnne;
+            string trimmed, toWrite, xmlEnumAttribute;
             foreach (KeyValuePair<string, string> kvp in ed.ValuesAndComments())
             {
-                tn = TextHelper.TrimNonLetters(kvp.Key);
+                trimmed = TextHelper.TrimNonLetters(kvp.Key);
                 // When trimming changes the key, the member is prefixed with "item" and an
                 // XmlEnumAttribute keeps the original XML value.
-                toWrite = tn != kvp.Key ? "item" + tn : kvp.Key;
+                toWrite = trimmed != kvp.Key ? "item" + tn : kvp.Key;
                 // If trimming leaves nothing, the member becomes item1, item2 and so on; the
                 // counter only advances in this case.
-                if (tn != kvp.Key && toWrite == "item") { toWrite = toWrite + (i++); }
-                xmlEnne = tn != kvp.Key ? String.Format("[XmlEnumAttribute(\"{0}\")]",kvp.Key) : string.Empty;
+                if (trimmed != kvp.Key && toWrite == "item") { toWrite = toWrite + (i++); }
+                xmlEnumAttribute = trimmed != kvp.Key ? String.Format("[XmlEnumAttribute(\"{0}\")]",kvp.Key) : string.Empty;
                 sb.Write("   ");
                 // Every member except the one equal to the first listed value is preceded by a
                 // comma.
                 if (kvp.Key != ed.Values[0]) { sb.Write(","); }
                 if (!string.IsNullOrEmpty(kvp.Value)) { sb.Write("\r\n///<summary>{0}</summary>\r\n", kvp.Value); }
-                sb.Write("{0}{1}", xmlEnne, toWrite);
+                sb.Write("{0}{1}", xmlEnumAttribute, toWrite);
             }
             sb.WriteLine(" }");
         }
@@ -155,7 +155,7 @@ namespace OxmLibrary.OxmCodeGeneration
 			sb.Write("{\r\n");
 			sb.Write("get { return \"Factory Layer\"; }\r\n");
 			sb.Write("}\r\n");
-			sb.Write(string.Format("public override ElementBase Produce(string element, string param)"));
+			sb.Write("public override ElementBase Produce(string element, string param)");
 			sb.WriteLine();
 			sb.Write("{\r\n");
 			sb.Write("switch (element)");
@@ -244,9 +244,9 @@ namespace OxmLibrary.OxmCodeGeneration
 			sb.Write("public string {0}InnerText {{ get; set; }}", ClassName);
 			sb.WriteLine();
 		}
-		public override void WriteNameSpaceDecleration(System.IO.TextWriter sb, string TextWriter)
+		public override void WriteNameSpaceDecleration(System.IO.TextWriter sb, string NameSpace)
 		{
-			sb.Write("using {0};\r\n", TextWriter);
+			sb.Write("using {0};\r\n", NameSpace);
 		}
 		public override void WriteXmlComment(System.IO.TextWriter sb, string Comment)
 		{

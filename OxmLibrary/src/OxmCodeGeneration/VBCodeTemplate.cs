@@ -150,7 +150,7 @@ namespace OxmCodeGeneration
 
                 // The XmlEnum attribute keeps the original key as the serialized value whenever
                 // the member name differs from it.
-                var BSAttribute = newItemValue != item.Key
+                var xmlEnumAttribute = newItemValue != item.Key
                                       ? string.Format("<XmlEnumAttribute(\"{0}\")>", item.Key)
                                       : string.Empty;
 
@@ -158,7 +158,7 @@ namespace OxmCodeGeneration
                     sb.Write("\r\n   '''<summary>{0}</summary>\r\n", item.Value);
 
                 // VB enum members are separated by line breaks, so no commas are written.
-                sb.Write("\r\n   {0}{1}", BSAttribute, Item);
+                sb.Write("\r\n   {0}{1}", xmlEnumAttribute, Item);
             }
             sb.WriteLine();
             sb.WriteLine("End Enum\r\n");

@@ -97,10 +97,10 @@ namespace OxmLibrary.OxmGeneration
             theRoot = XElement.Parse(xml);
         }       
 
-   private string ConverPropertyType(string p)
+   private string ConvertPropertyType(string propertyType)
         {
             // Returns .NET datatypes for the corresponding Datatype in the .oxm file
-            return currentCodeGenerator.NormalizeDataType(p);
+            return currentCodeGenerator.NormalizeDataType(propertyType);
         }
 
         public GenerationConfiguration Config { get; private set; }
@@ -332,8 +332,8 @@ namespace OxmLibrary.OxmGeneration
                     // The import's prefix is found by matching the namespace to the value of any
                     // attribute on the schema root, usually an xmlns declaration. With no match
                     // the prefix is empty.
-                    XAttribute xab = schemaRoot.Attributes().FirstOrDefault(a => a.Value == nameSpace);
-                    string name = xab == null ? string.Empty : xab.Name.LocalName;
+                    XAttribute nsAttribute = schemaRoot.Attributes().FirstOrDefault(a => a.Value == nameSpace);
+                    string name = nsAttribute == null ? string.Empty : nsAttribute.Name.LocalName;
                     allSchemas.AddWithNamespace(name, ParseIncludes(2, item.Attribute("schemaLocation").Value, schemaPath));
                 });
             var list = schemaRoot.Descendants().Where(a => a.Name.LocalName == "include").ToList();
@@ -617,17 +617,17 @@ namespace OxmLibrary.OxmGeneration
         /// Merge a list of class names into another class name ie. MergeIntoClass("Rabbit", new List<string["top","bottom"]);
         /// </summary>
         /// <param name="mainClass"></param>
-        /// <param name="listOfClases"></param>
-        public void MergeIntoClass(string mainClass, List<string> listOfClases)
+        /// <param name="listOfClasses"></param>
+        public void MergeIntoClass(string mainClass, List<string> listOfClasses)
         {
             ClassDescriptor main = classes[mainClass];
-            var linked = from a in listOfClases select classes[a];
+            var linked = from a in listOfClasses select classes[a];
             foreach (var item in linked)
             {
                 main.Merge(item);
                 ChangeAllReferences(item, main);
             }
-            listOfClases.ForEach( removeIt => {
+            listOfClasses.ForEach( removeIt => {
                 this.classes.Remove(removeIt);
             });
         }
@@ -744,10 +744,10 @@ namespace OxmLibrary.OxmGeneration
         }
 
 
-        private void ParseElements(IEnumerable<XElement> iEnumerable, ClassDescriptor descriptor, int depth, string className)
+        private void ParseElements(IEnumerable<XElement> elements, ClassDescriptor descriptor, int depth, string className)
         {
             XmlInferingHelpers helper = new XmlInferingHelpers(this);
-            var allElements = helper.ParseElements(iEnumerable, descriptor, depth, className);
+            var allElements = helper.ParseElements(elements, descriptor, depth, className);
             AddClasses(allElements);
         }
 
