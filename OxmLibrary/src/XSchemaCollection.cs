@@ -152,11 +152,10 @@ namespace OxmLibrary
                 return elementsIndex[name];
             }
             // Like the indexed path, this matches the name attribute of the top-level items.
-            var element = schemaCollection
+            return schemaCollection
                 .SelectMany(doc => doc.Root.Elements(), (doc, elem) => new { doc = doc, elem = elem })
                 .Where(a => (string)a.elem.Attribute("name") == name)
                 .Select(a => a.elem).FirstOrDefault();
-            return (element);
         }
 
         private XElement ElementFromSchema(string prefix, string element)
@@ -187,14 +186,12 @@ namespace OxmLibrary
                 var split = name.Split(':');
                 name = split[1];
             }
-            var element = Elements().Where(elem => name == elem.Name.LocalName && predicate(elem)).FirstOrDefault();
-            return element;
+            return Elements().Where(elem => name == elem.Name.LocalName && predicate(elem)).FirstOrDefault();
         }
 
         public XElement Element(Func<XElement, bool> CheckFor)
         {
-            var element = Elements().Where(elem => CheckFor(elem)).FirstOrDefault();
-            return element;
+            return Elements().Where(elem => CheckFor(elem)).FirstOrDefault();
         }
 
 

@@ -199,7 +199,6 @@ namespace OxmLibrary.CodeGeneration
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            var classname = reader.GetAttribute("ClassName");
             Depth = Convert.ToInt32(reader.GetAttribute("Depth"));
             HasInnerTextProperty = Convert.ToBoolean(reader.GetAttribute("HasInnerTextProperty"));
             OxmName = reader.GetAttribute("OxmName");

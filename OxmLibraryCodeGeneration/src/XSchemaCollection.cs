@@ -201,14 +201,10 @@ namespace OxmLibrary.CodeGeneration
             {
                 // Like the indexed path, this matches the "name" attribute of the top-level items
                 // of each document.
-                var result = (from docw in this.schemaCollection
-                              from elem in docw.Root.Elements()
-                              where (string)elem.Attribute("name") == name
-                              select elem).FirstOrDefault();
-
-             
-
-                return result;
+                return (from document in this.schemaCollection
+                        from elem in document.Root.Elements()
+                        where (string)elem.Attribute("name") == name
+                        select elem).FirstOrDefault();
             }
 
         }
@@ -251,16 +247,9 @@ namespace OxmLibrary.CodeGeneration
             
             // The prefix is split off but not used, so "p:x" matches an element with tag local
             // name "x" in this or any prefixed collection.
-            var result = (from elem in Elements() 
+            return (from elem in Elements() 
                              where name == elem.Name.LocalName && predicate(elem)
                          select elem).FirstOrDefault();
-
-
-
-
-
-
-            return result;
         }
         /// <summary>
         /// Spot element with custom condition
@@ -269,10 +258,9 @@ namespace OxmLibrary.CodeGeneration
         /// <returns></returns>
         public XElement Element(Func<XElement, Boolean> CheckFor)
         {
-            var result = (from elem in Elements() 
+            return (from elem in Elements() 
                           where CheckFor(elem)
                              select elem).FirstOrDefault();
-            return result;
         }
         /// <summary>
         /// Returns all elements that respects provided condtion

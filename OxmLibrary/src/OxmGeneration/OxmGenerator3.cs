@@ -126,8 +126,7 @@ namespace OxmLibrary.OxmGeneration
             {
                 TextHelper.ConsoleWriter.WriteLine("Created Fresh Generator...");
             }
-            OxmGenerator3 oxm = new OxmGenerator3(templateBase);
-            return oxm;
+            return new OxmGenerator3(templateBase);
         }
         
         public static OxmGenerator3 FromFile(string path, CodeTemplateBase templateBase)

@@ -193,8 +193,7 @@ namespace OxmCodeGeneration
 
         public override string GetAttribute(string attributeName, params string[] parameters)
         {
-            string temp = string.Join(",", parameters);
-            return string.Format("<{0}({1})> _\r\n", attributeName, temp);
+            return string.Format("<{0}({1})> _\r\n", attributeName, string.Join(",", parameters));
         }
 
 
